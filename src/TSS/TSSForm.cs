@@ -81,6 +81,9 @@ namespace TSS
         private const string m_csPrivacyAgreementAcceptedDate = "PrivacyAgreementAcceptedDate";
         private const string m_csAccessAgreementAccepted = "AccessAgreementAccepted";
         private const string m_csUpdateRetryCount = "RetryCount";
+        private const string m_csTNCComponentName = "TSS";
+        private const string m_csTNCMessageOwner = "Solvimex";
+        private const string m_csTNCResponseMessage = "TSS_TNCResponse";
         private const string m_csRegKey = @"HKLM\SOFTWARE\Solvimex\TSU\TSS";
         private const string m_csTSSOOBEActivatedPath = @"HKLM\SOFTWARE\SOLVIMEX\OOBE_EULA";
         private const string m_csTSSOOBEActivatedValue = "TSS OOBE Activated";
@@ -134,6 +137,7 @@ namespace TSS
             ResizeFormIfNeeded();
 
             m_TosNcCom = new TNC.TosNcCom();
+            m_nTNCResponseMessage = m_TosNcCom.Init(m_csTNCComponentName, m_csTNCMessageOwner, m_csTNCResponseMessage);
             if (m_nTNCResponseMessage != 0)
             {
                 m_TosNcCom.Category = TNC.TNC_CATEGORY_ENUM.TNC_CAT_SERVICE;
@@ -561,7 +565,7 @@ namespace TSS
         private string CalcPluginClassName(string sPluginFile)
         {
             int nExt = sPluginFile.IndexOf(".dll");
-            int nStartPos = sPluginFile.LastIndexOf(@"\") + 1;
+            int nStartPos = sPluginFile.LastIndexOfAny(new char[] { '\\', '/' }) + 1;
 
             string sPluginName = sPluginFile.Substring(nStartPos, nExt - nStartPos);
 
