@@ -1,3 +1,6 @@
+using System;
+using System.Globalization;
+using System.IO;
 using System.Windows.Forms;
 using Xunit;
 
@@ -19,6 +22,74 @@ namespace TSS.Tests
             Assert.Equal("Updates", Find("StandIn").Text);
             Assert.Equal("Updates (Available updates)", Find("labelPluginHeading").Text);
             Assert.Equal(3, ((ListBox)Find("lbItems")).Items.Count);
+        }
+
+        [Fact]
+        public void HiddenStartStaysHiddenAndRegistersTheHiddenRun()
+        {
+            Accepted();
+            Start(true);
+
+            Assert.False(Form.IsDisposed);
+            Assert.False(Form.Visible);
+            Assert.EndsWith("TSS.exe\" /hide", Reg("TSS", RunKey));
+            Assert.NotNull(Reg("NextActionDate"));
+        }
+
+        [Fact]
+        public void RefusalsAtStartEndWithoutSavingSettings()
+        {
+            // No plugins: the message box shows even for a hidden start.
+            Directory.SetCurrentDirectory(DataDir);
+            Answer(null);
+            Start(true);
+            Assert.True(Form.IsDisposed);
+            Assert.Null(Reg("NextActionDate"));
+
+            Directory.SetCurrentDirectory(BaseDir);
+
+            // The service is missing.
+            Environment.SetEnvironmentVariable("TMACHINFO_DIR", DataDir + "-missing");
+            Start(true);
+            Assert.True(Form.IsDisposed);
+            Environment.SetEnvironmentVariable("TMACHINFO_DIR", DataDir);
+
+            // Audit mode.
+            SetReg("ImageState", "sz", "IMAGE_STATE_UNDEPLOYABLE", @"HKLM\Software\Microsoft\Windows\CurrentVersion\Setup\State");
+            Start(true);
+            Assert.True(Form.IsDisposed);
+            Assert.Null(Reg("NextActionDate"));
+            File.WriteAllLines(Path.Combine(DataDir, "registry.txt"), new string[0]);
+
+            // Not a Solvimex system: ends with the hidden start removed.
+            SetReg("TSS", "sz", "TSS.exe /hide", RunKey);
+            File.WriteAllText(Path.Combine(DataDir, "machine.txt"), "Manufacturer=Other Inc.\n");
+            Start(true);
+            Assert.True(Form.IsDisposed);
+            Assert.Null(Reg("TSS", RunKey));
+        }
+
+        [Fact]
+        public void SettingsAreReadBackAndTheOldPrivacyDateBecomesTheAgreementFlag()
+        {
+            SetReg("PrivacyAgreementAcceptedDate", "sz", "05/01/2020 10:00:00");
+            SetReg("FirstServiceDate", "sz", "03/02/2024 08:00:00");
+            SetReg("LastCheckForUpdates", "sz", "12/01/2026 09:30:00");
+            SetReg("RetryCount", "dword", "2");
+            Start(false);
+
+            Assert.True(Form.AccessAgreementAccepted);
+            Assert.Null(Reg("PrivacyAgreementAcceptedDate"));
+            Assert.Equal(new DateTime(2024, 3, 2, 8, 0, 0), Get<DateTime>("m_dtFirstServiceDate"));
+            Assert.Equal(2u, Get<uint>("m_nUpdateRetryCount"));
+            Assert.Equal("12/01/2026 09:30", Find("lblLastUpdateValue").Text.Replace("9:30 AM", "09:30"));
+
+            Set("m_bAllowQuit", true);
+            Form.Close();
+            Assert.Equal("1", Reg("AccessAgreementAccepted"));
+            Assert.Equal("03/02/2024 08:00:00", Reg("FirstServiceDate"));
+            Assert.Equal("12/01/2026 09:30:00", Reg("LastCheckForUpdates"));
+            Assert.Equal("2", Reg("RetryCount"));
         }
     }
 }

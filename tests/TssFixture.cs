@@ -46,9 +46,25 @@ namespace TSS.Tests
         protected TSSForm Start(bool bHide)
         {
             Form = new TSSForm(bHide);
-            Form.Show();
+            try
+            {
+                Form.Show();
+            }
+            catch (ObjectDisposedException) when (Form.IsDisposed)
+            {
+                // As Program: under Mono, a form that closed itself in Load.
+            }
             Pump();
             return Form;
+        }
+
+        /// <summary>
+        /// Broadcasts a window message as a second instance does, through the user32 stand-in.
+        /// </summary>
+        protected static void Post(uint nMessage)
+        {
+            typeof(TSSForm).Assembly.GetType("Utility.SingletonApp").GetMethod("PostMessageToAll").Invoke(null, new object[] { nMessage });
+            Pump(50);
         }
 
         protected static void Pump(int nRounds = 20)
@@ -75,7 +91,7 @@ namespace TSS.Tests
                 timer.Stop();
                 if (prepare != null)
                     prepare(dialog);
-                Control[] buttons = dialog.Controls.Find(sButton ?? "", true);
+                Control[] buttons = sButton == null ? new Control[0] : dialog.Controls.Find(sButton, true); // Mono: Find("") throws
                 if (buttons.Length > 0)
                     ((Button)buttons[0]).PerformClick();
                 else

@@ -62,7 +62,15 @@ namespace TSS
 
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            Application.Run(new TSSForm(bHide));
+            TSSForm form = new TSSForm(bHide);
+            try
+            {
+                Application.Run(form);
+            }
+            catch (ObjectDisposedException) when (form.IsDisposed)
+            {
+                // Mono goes on showing a form that closed itself in its Load event.
+            }
             GC.KeepAlive(m_mtxInstance);
         }
 
