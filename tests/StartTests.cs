@@ -54,9 +54,9 @@ namespace TSS.Tests
             Assert.True(Form.IsDisposed);
             Environment.SetEnvironmentVariable("TMACHINFO_DIR", DataDir);
 
-            // Audit mode.
+            // Audit mode, visible.
             SetReg("ImageState", "sz", "IMAGE_STATE_UNDEPLOYABLE", @"HKLM\Software\Microsoft\Windows\CurrentVersion\Setup\State");
-            Start(true);
+            Start(false);
             Assert.True(Form.IsDisposed);
             Assert.Null(Reg("NextActionDate"));
             File.WriteAllLines(Path.Combine(DataDir, "registry.txt"), new string[0]);

@@ -403,6 +403,10 @@ namespace TSS
 
         private void TSSForm_Shown(object sender, EventArgs e)
         {
+            // Mono raises Shown even for a form that closed itself in Load.
+            if (IsDisposed)
+                return;
+
             if (m_bHide)
             {
                 //If it is a background launch then hide it. Do it in Shown event Or it does not show up at all.
