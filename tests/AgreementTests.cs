@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Windows.Forms;
 using Xunit;
 
@@ -38,7 +37,7 @@ namespace TSS.Tests
 
             Assert.False(Form.IsDisposed);
             Assert.False(Form.Visible);
-            DateTime dtNext = DateTime.ParseExact(Reg("NextActionDate"), "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+            DateTime dtNext = Date(Reg("NextActionDate"));
             Assert.InRange(dtNext, DateTime.Now.AddDays(3).AddMinutes(-1), DateTime.Now.AddDays(3));
         }
 

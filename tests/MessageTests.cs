@@ -12,7 +12,6 @@ namespace TSS.Tests
     public class MessageTests : TssFixture
     {
         private string Tnc { get { return Path.Combine(DataDir, "tnc"); } }
-        private Plugin Plugin { get { return Helpers.PluginOf(Form); } }
         private NotifyIcon TrayIcon { get { return Get<NotifyIcon>("notifyIcon"); } }
 
         private void StartWithMessenger()
@@ -25,7 +24,7 @@ namespace TSS.Tests
 
         private void Show(string sMessage)
         {
-            Form.ShowUserMessage(Plugin, "Critical update", sMessage, UserMessageFlags.IMMEDIATE | UserMessageFlags.TRANSIENT, SeverityLevel.WARNING);
+            Form.ShowUserMessage(StandIn, "Critical update", sMessage, UserMessageFlags.IMMEDIATE | UserMessageFlags.TRANSIENT, SeverityLevel.WARNING);
         }
 
         private void Tick()
@@ -46,7 +45,7 @@ namespace TSS.Tests
 
             Show("BIOS 1.30");
             Tick();
-            Helpers.StopMessageTimer();
+            StopMessageTimer();
 
             Assert.Equal(new[] { "1\t1\t17\t1\tSolvimex\tTSS\tBIOS 1.30" }, File.ReadAllLines(Path.Combine(Tnc, "notifications.txt")));
             Assert.False(Get<bool>("m_bBubbleMessageActive"));
@@ -68,12 +67,12 @@ namespace TSS.Tests
             Tick();
             Assert.True(Get<bool>("m_bBubbleMessageActive"));
             Assert.True(TrayIcon.Visible);
-            Assert.Same(Plugin, Get<Plugin>("m_pluginMessage"));
+            Assert.Same(StandIn, Get<Plugin>("m_pluginMessage"));
 
             Show("BIOS 1.30"); // the balloon on show
             Show("Audio 6.1");
             Tick(); // waits for the balloon
-            Helpers.StopMessageTimer();
+            StopMessageTimer();
             TrayIcon.Visible = false; // takes the balloon down, or Mono's finalizer fails at exit
             Assert.Equal("Audio 6.1", ((UserMessage)messages.Dequeue()).Message);
             Assert.Empty(messages);
@@ -83,7 +82,7 @@ namespace TSS.Tests
         public void MessengerReplyOpenShowsTheWindowOnThatPlugin()
         {
             StartWithMessenger();
-            Call("SwitchPluginPage", Plugin, 1u);
+            Call("SwitchPluginPage", StandIn, 1u);
 
             Reply(2, 1); // accept: not an open request
             Assert.False(Form.Visible);
@@ -100,12 +99,12 @@ namespace TSS.Tests
             Start(true);
             Timer timer = Get<Timer>("timerBgCheck");
 
-            Form.EnableCheckForUpdates(Plugin, false);
-            Form.EnableCheckForUpdates(Plugin, false);
+            Form.EnableCheckForUpdates(StandIn, false);
+            Form.EnableCheckForUpdates(StandIn, false);
             Assert.False(Find("btnUpdate").Enabled);
             Assert.False(timer.Enabled);
 
-            Form.EnableCheckForUpdates(Plugin, true);
+            Form.EnableCheckForUpdates(StandIn, true);
             Assert.True(Find("btnUpdate").Enabled);
             Assert.True(timer.Enabled);
         }
@@ -128,7 +127,7 @@ namespace TSS.Tests
             Start(true);
             Bitmap bmp = new Bitmap(8, 8);
 
-            Form.SetTabImage(Plugin, bmp);
+            Form.SetTabImage(StandIn, bmp);
             Form.SetTabImage(null, new Bitmap(8, 8));
 
             Assert.Same(bmp, ((Button)Find("StandIn")).Image);
@@ -141,13 +140,13 @@ namespace TSS.Tests
             Start(true);
             TrayIcon.Visible = false;
 
-            Plugin.Stop();
-            Form.PluginReady(Plugin);
+            StandIn.Stop();
+            Form.PluginReady(StandIn);
             Assert.False(TrayIcon.Visible);
 
-            Plugin.Start();
+            StandIn.Start();
             TrayIcon.Visible = false;
-            Form.PluginReady(Plugin);
+            Form.PluginReady(StandIn);
             Assert.True(TrayIcon.Visible);
         }
 
@@ -174,7 +173,7 @@ namespace TSS.Tests
             Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + sLog);
             try
             {
-                Form.ErrorLog(Plugin, SeverityLevel.ERROR, "Plugin failed");
+                Form.ErrorLog(StandIn, SeverityLevel.ERROR, "Plugin failed");
             }
             finally
             {

@@ -17,7 +17,7 @@ namespace TSS.Tests
 
             Assert.Equal("StandIn.StandInPlugin", Call("CalcPluginClassName", BaseDir + @"\Plugins/StandIn.dll"));
             Assert.Equal("StandIn.StandInPlugin", Call("CalcPluginClassName", @"C:\TSS\Plugins\StandIn.dll"));
-            Assert.Equal("StandIn", ((Plugin)Get<ArrayList>("m_aPlugins")[0]).Name);
+            Assert.Equal("StandIn", StandIn.Name);
 
             ArrayList plugins = new ArrayList { new OrderedPlugin(3), new OrderedPlugin(1), new OrderedPlugin(2) };
             plugins.Sort(new TSSForm.myPluginCompareClass());

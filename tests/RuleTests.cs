@@ -1,9 +1,7 @@
 using System;
-using System.Collections;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using PluginLib;
 using TNC;
@@ -188,7 +186,7 @@ namespace TSS.Tests
         {
             Accepted();
             Start(true);
-            Plugin plugin = Helpers.PluginOf(Form);
+            Plugin plugin = StandIn;
             Set("m_nUpdateRetryCount", 5u);
 
             Send(0x218, 4);
@@ -213,27 +211,6 @@ namespace TSS.Tests
             Assert.True(Form.IsDisposed);
             Assert.Equal("5", Reg("RetryCount"));
             Assert.NotNull(Reg("TSS", RunKey)); // a normal exit keeps run-at-startup
-        }
-    }
-
-    internal static class Helpers
-    {
-        public static DateTime Date(string sRegistryValue)
-        {
-            return DateTime.ParseExact(sRegistryValue, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
-        }
-
-        public static Plugin PluginOf(TSSForm form)
-        {
-            return (Plugin)((ArrayList)typeof(TSSForm).GetField("m_aPlugins", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form))[0];
-        }
-
-        /// <summary>
-        /// The user message timer is static and would tick on after the test's form is gone.
-        /// </summary>
-        public static void StopMessageTimer()
-        {
-            ((Timer)typeof(TSSForm).GetField("m_timerUserMessage", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Stop();
         }
     }
 }

@@ -1,9 +1,12 @@
 using System;
+using System.Collections;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using PluginLib;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -120,6 +123,30 @@ namespace TSS.Tests
         protected void Set(string sField, object value)
         {
             typeof(TSSForm).GetField(sField, Any).SetValue(Form, value);
+        }
+
+        /// <summary>
+        /// The stand-in plugin, the only one TSS loads here.
+        /// </summary>
+        protected Plugin StandIn
+        {
+            get { return (Plugin)Get<ArrayList>("m_aPlugins")[0]; }
+        }
+
+        /// <summary>
+        /// The user message timer is static and would tick on after the test's form is gone.
+        /// </summary>
+        protected void StopMessageTimer()
+        {
+            Get<System.Windows.Forms.Timer>("m_timerUserMessage").Stop();
+        }
+
+        /// <summary>
+        /// A date as SaveSettings writes it.
+        /// </summary>
+        protected static DateTime Date(string sRegistryValue)
+        {
+            return DateTime.ParseExact(sRegistryValue, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
         }
 
         protected Control Find(string sName)

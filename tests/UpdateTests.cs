@@ -39,10 +39,10 @@ namespace TSS.Tests
             ((Button)Find("btnUpdate")).PerformClick();
 
             Assert.Equal(4, Items);
-            DateTime dtLast = Helpers.Date(Reg("LastCheckForUpdates"));
+            DateTime dtLast = Date(Reg("LastCheckForUpdates"));
             Assert.InRange(dtLast, DateTime.Now.AddMinutes(-1), DateTime.Now);
             Assert.Equal(dtLast.ToShortDateString() + " " + dtLast.ToShortTimeString(), Find("lblLastUpdateValue").Text);
-            Assert.Equal(dtLast.AddMinutes(600), Helpers.Date(Reg("NextActionDate")));
+            Assert.Equal(dtLast.AddMinutes(600), Date(Reg("NextActionDate")));
             Assert.Equal(Reg("LastCheckForUpdates"), Reg("FirstCheckForUpdates"));
         }
 
@@ -77,7 +77,7 @@ namespace TSS.Tests
 
             Set("m_dtCheckForCriticalItems", DateTime.Now.AddMinutes(-1));
             Tick();
-            Helpers.StopMessageTimer();
+            StopMessageTimer();
             Assert.Equal("BIOS 1.20: security fix", ((UserMessage)messages.Dequeue()).Message);
             Assert.InRange(Get<DateTime>("m_dtCheckForCriticalItems"), DateTime.Now.AddMinutes(29), DateTime.Now.AddMinutes(30));
 
@@ -101,7 +101,7 @@ namespace TSS.Tests
                 Set("m_dtNextActionDate", DateTime.Now.AddMinutes(-1));
                 Tick();
                 Assert.Equal(nCount.ToString(), Reg("RetryCount"));
-                Assert.InRange(Helpers.Date(Reg("NextActionDate")), DateTime.Now.AddHours(1 << nCount).AddMinutes(-1), DateTime.Now.AddHours(1 << nCount));
+                Assert.InRange(Date(Reg("NextActionDate")), DateTime.Now.AddHours(1 << nCount).AddMinutes(-1), DateTime.Now.AddHours(1 << nCount));
             }
 
             Tick(); // not due
@@ -111,7 +111,7 @@ namespace TSS.Tests
             Set("m_dtNextActionDate", DateTime.Now.AddMinutes(-1));
             Tick();
             Assert.Equal("0", Reg("RetryCount"));
-            Assert.Equal(Helpers.Date(Reg("LastCheckForUpdates")).AddMinutes(10080), Helpers.Date(Reg("NextActionDate")));
+            Assert.Equal(Date(Reg("LastCheckForUpdates")).AddMinutes(10080), Date(Reg("NextActionDate")));
             Assert.True(Get<Timer>("timerBgCheck").Enabled); // back on schedule while hidden
 
             File.Delete(Path.Combine(DataDir, "server", "missing.xml"));
@@ -133,13 +133,13 @@ namespace TSS.Tests
             Set("m_dtNextActionDate", DateTime.Now.AddMinutes(-1));
 
             Tick();
-            Helpers.StopMessageTimer();
+            StopMessageTimer();
 
             UserMessage umsg = (UserMessage)messages.Dequeue();
             Assert.StartsWith("Please read the Solvimex System Service access agreement", umsg.Message);
             Assert.Equal(0xFFFFFFFF, umsg.OwnerID);
             Assert.Empty(messages); // no critical items before acceptance
-            Assert.InRange(Helpers.Date(Reg("NextActionDate")), DateTime.Now.AddMinutes(119), DateTime.Now.AddMinutes(120));
+            Assert.InRange(Date(Reg("NextActionDate")), DateTime.Now.AddMinutes(119), DateTime.Now.AddMinutes(120));
 
             Tick(); // not due again
             Assert.Empty(messages);

@@ -71,7 +71,6 @@ namespace TSS
             {
                 // Mono goes on showing a form that closed itself in its Load event.
             }
-            GC.KeepAlive(m_mtxInstance);
         }
 
         /// <summary>
