@@ -70,6 +70,7 @@ namespace TSS.Tests
 
             Post(TSSForm.wm_ExitOrigInstance);
             Assert.True(Form.IsDisposed);
+            Assert.False(Get<NotifyIcon>("notifyIcon").Visible);
             Assert.Equal("1", Reg("AccessAgreementAccepted"));
 
             Start(true);

@@ -182,6 +182,8 @@ namespace TSS.Tests
                 Form.Close();
                 Form.Dispose();
             }
+            if (Form != null)
+                Get<System.Windows.Forms.Timer>("timerBgCheck").Stop(); // a tick that closed TSS turns it back on
             Pump(2);
             Directory.Delete(DataDir, true);
         }

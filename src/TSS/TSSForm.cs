@@ -245,6 +245,8 @@ namespace TSS
 
                     SaveSettings();
 
+                    notifyIcon.Visible = false;
+
                     e.Cancel = false;
                 }
             }
