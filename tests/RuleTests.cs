@@ -129,6 +129,7 @@ namespace TSS.Tests
             Environment.SetEnvironmentVariable("TNC_DIR", Path.Combine(DataDir, "tnc"));
             TosNcCom tnc = new TosNcCom();
             int nReply = (int)tnc.Init("TSS", "Solvimex", "TSS_TNCResponse");
+            Assert.Equal((uint)nReply, tnc.Init("TSS", "Solvimex", "TSS_Other")); // a second Init keeps the reply message
             TNC_RESPONSE_ENUM nResponse;
             uint nId;
 

@@ -149,17 +149,15 @@ namespace TNC
 						string sMessageOwner,
 						string sRegisterWindowMsg)
         {
-            m_sRegisterWindowMsg = sRegisterWindowMsg;
-			m_nRegisterWindowMessage = 0;
-			
 			UInt32 nGlobalResult = 0;
 
             try
             {
-                // A second Init keeps the existing sender, names and reply message ID, but the
-                // reply message name and the returned ID were already overwritten above.
+                // A second Init keeps the existing sender, names and reply message ID.
                 if (!m_bInitialized)
                 {
+                    m_sRegisterWindowMsg = sRegisterWindowMsg;
+                    m_nRegisterWindowMessage = 0;
                     m_sComponentName = sComponentName;
                     m_sMessageOwner = sMessageOwner;
 
@@ -182,8 +180,9 @@ namespace TNC
             catch (Exception)
             {
             }
-			// Returns 0 when registration failed, the object was already initialized, or an
-			// exception was swallowed; callers should treat 0 as no reply message to listen for.
+			// Returns 0 when registration failed or an exception was swallowed; callers should
+			// treat 0 as no reply message to listen for. An initialized object returns its reply
+			// message ID.
 			return m_nRegisterWindowMessage;
         }
 
