@@ -61,12 +61,14 @@ namespace TSS.Tests
             Assert.Null(Reg("NextActionDate"));
             File.WriteAllLines(Path.Combine(DataDir, "registry.txt"), new string[0]);
 
-            // Not a Solvimex system: ends with the hidden start removed.
+            // Not a Solvimex system: ends with the hidden start removed and the stored dates kept.
             SetReg("TSS", "sz", "TSS.exe /hide", RunKey);
+            SetReg("FirstServiceDate", "sz", "03/02/2024 08:00:00");
             File.WriteAllText(Path.Combine(DataDir, "machine.txt"), "Manufacturer=Other Inc.\n");
             Start(true);
             Assert.True(Form.IsDisposed);
             Assert.Null(Reg("TSS", RunKey));
+            Assert.Equal("03/02/2024 08:00:00", Reg("FirstServiceDate"));
         }
 
         [Fact]

@@ -62,6 +62,7 @@ namespace TSS
 
         private ExitCode m_nExitCode;
         private bool m_bAllowQuit = false;
+        private bool m_bSettingsRead = false;
 
         private string m_sWorkingDir;
         private Plugin m_pluginCurrent;
@@ -243,7 +244,12 @@ namespace TSS
                     // leave the saved schedule behind the in-memory one.
                     StopPlugins();
 
-                    SaveSettings();
+                    // An exit before ReadSettings ran (an unsupported system, a rejection at a
+                    // hidden start) keeps the stored values instead of writing defaults over them.
+                    if (m_bSettingsRead)
+                    {
+                        SaveSettings();
+                    }
 
                     notifyIcon.Visible = false;
 
@@ -396,8 +402,8 @@ namespace TSS
             }
             catch (Exception)
             {
-                // m_bAllowQuit makes FormClosing really exit. The exit code set before the throw
-                // decides whether settings are saved.
+                // m_bAllowQuit makes FormClosing really exit. The exit code set before the throw,
+                // and whether ReadSettings ran, decide whether settings are saved.
                 m_bAllowQuit = true;
                 Close();
             }
@@ -450,9 +456,9 @@ namespace TSS
 
         private void AddPlugin(string sLocation, string sControlName)
         {
-            Assembly pluginAssembly = Assembly.LoadFrom(sLocation);
             try
             {
+                Assembly pluginAssembly = Assembly.LoadFrom(sLocation);
                 // CreateInstance returns null when the type is not found. Init then throws, and
                 // the catch below skips this plugin.
                 Plugin plgCurrentPlugin = (Plugin)pluginAssembly.CreateInstance(sControlName);
@@ -570,7 +576,7 @@ namespace TSS
         /// </summary>
         private string CalcPluginClassName(string sPluginFile)
         {
-            int nExt = sPluginFile.IndexOf(".dll");
+            int nExt = sPluginFile.IndexOf(".dll", StringComparison.OrdinalIgnoreCase);
             int nStartPos = sPluginFile.LastIndexOfAny(new char[] { '\\', '/' }) + 1;
 
             string sPluginName = sPluginFile.Substring(nStartPos, nExt - nStartPos);
@@ -1377,6 +1383,7 @@ namespace TSS
                 }
 
                 bRc = true;
+                m_bSettingsRead = true;
             }
             catch (Exception)
             {
@@ -2054,7 +2061,7 @@ namespace TSS
                     nPageIndex++;
                 }
 
-                if (sNewPluginPage == pages[nPageIndex].PageName)
+                if (nPageIndex < pages.Length)
                 {
                     SwitchPluginPage(sender, nPageIndex);
                 }
