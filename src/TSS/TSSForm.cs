@@ -1079,12 +1079,12 @@ namespace TSS
             {
                 try
                 {
-                    XmlReaderSettings rsrcSettings = new XmlReaderSettings();
-                    rsrcSettings.IgnoreComments = true;
-                    rsrcSettings.IgnoreWhitespace = true;
+                    XmlReaderSettings xmlReaderSettings = new XmlReaderSettings();
+                    xmlReaderSettings.IgnoreComments = true;
+                    xmlReaderSettings.IgnoreWhitespace = true;
 
                     StringReader stringReader = new StringReader(sData);
-                    XmlReader xmlReader = XmlReader.Create(stringReader, rsrcSettings);
+                    XmlReader xmlReader = XmlReader.Create(stringReader, xmlReaderSettings);
                     xmlReader.MoveToContent();
 
                     // Matches the element by its prefixed name as written. A value that is not an
@@ -1284,16 +1284,16 @@ namespace TSS
                 //
                 // Read from TSS settings
                 //
-                sFirstServiceDate = "";
-                nRc = cMachInfo.ReadRegistry(out sFirstServiceDate, m_csRegKey, m_csNextActionDate);
+                string sNextActionDate = "";
+                nRc = cMachInfo.ReadRegistry(out sNextActionDate, m_csRegKey, m_csNextActionDate);
                 if (nRc != CMachInfo.ReturnCode.CMD_SUCCESS && nRc != CMachInfo.ReturnCode.CMD_NOT_FOUND)
                 {
                     CheckServiceRc(nRc, "[ReadSettings] NextActionDate");
                     throw new Exception("Call to service failed with " + nRc);
                 }
-                else if (sFirstServiceDate != "")
+                else if (sNextActionDate != "")
                 {
-                    m_dtNextActionDate = DateTime.Parse(sFirstServiceDate, CultureInfo.InvariantCulture);
+                    m_dtNextActionDate = DateTime.Parse(sNextActionDate, CultureInfo.InvariantCulture);
                 }
                 if (m_dtNextActionDate == DateTime.MinValue)
                 {
@@ -1680,17 +1680,17 @@ namespace TSS
         private void ProcessTNCNotification(ref System.Windows.Forms.Message msg)
         {
             TNC.TNC_RESPONSE_ENUM eResponse = TNC.TNC_RESPONSE_ENUM.TNC_RESPONSE_OPEN;
-            uint nParam = 0;
-            if (m_TosNcCom.ProcessNotifyMessage(ref msg, out eResponse, out nParam))
+            uint nOwnerID = 0;
+            if (m_TosNcCom.ProcessNotifyMessage(ref msg, out eResponse, out nOwnerID))
             {
                 {
                     // 0xFFFFFFFF selects no plugin, so the window is shown on its current page.
                     // Any other value picks the plugin with that DisplayOrder.
-                    if (nParam != 0xFFFFFFFF)
+                    if (nOwnerID != 0xFFFFFFFF)
                     {
                         foreach (Plugin plg in m_aPlugins)
                         {
-                            if (plg.DisplayOrder == nParam)
+                            if (plg.DisplayOrder == nOwnerID)
                             {
                                 SwitchPluginPage(plg, 0);
                                 break;
