@@ -174,7 +174,7 @@ namespace TNC
 
                     // Initialization succeeds only when the messenger reports OK; any other code
                     // leaves the object uninitialized, so a later Init call retries.
-                    m_bInitialized = (nGlobalResult == (uint)TNC_RESULT_ENUM.TNC_RESULT_OK) ? true : false;
+                    m_bInitialized = (nGlobalResult == (uint)TNC_RESULT_ENUM.TNC_RESULT_OK);
                 }
             }
             catch (Exception)
@@ -208,7 +208,7 @@ namespace TNC
 				nMessageID = (uint)(int)msg.LParam;
 				// Only an Open reply yields true; Enroll, Accept and Decline still fill the out
 				// values but return false.
-				OK = (nResponse == TNC_RESPONSE_ENUM.TNC_RESPONSE_OPEN)?true:false;
+				OK = (nResponse == TNC_RESPONSE_ENUM.TNC_RESPONSE_OPEN);
             }
             catch (Exception)
             {

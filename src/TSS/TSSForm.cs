@@ -362,10 +362,7 @@ namespace TSS
                 //---------------------------------------------------------------------*/
                 if (m_aPlugins.Count == 0)
                 {
-                    string sMsg = TSS.Properties.Resources.PluginLoadFailed;
-                    string sApp = TSS.Properties.Resources.ApplicationTitle;
-                    
-                    MessageBox.Show(sMsg, sApp, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    MessageBox.Show(TSS.Properties.Resources.PluginLoadFailed, TSS.Properties.Resources.ApplicationTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
 
                     m_nExitCode = ExitCode.NoPluginsFound;
                     throw new Exception("No plugins found!");
@@ -463,7 +460,7 @@ namespace TSS
                 // the catch below skips this plugin.
                 Plugin plgCurrentPlugin = (Plugin)pluginAssembly.CreateInstance(sControlName);
                 uint nRc = plgCurrentPlugin.Init(this);
-                if (nRc == 0)
+                if (nRc == (uint)PluginLib.PluginReturnCode.SUCCESS)
                 {
                     PluginPage[] pages = plgCurrentPlugin.GetPluginPages();
                     // A plugin that initialises but has no pages is not added to m_aPlugins.
@@ -549,8 +546,7 @@ namespace TSS
                     // Next returns 0 to 20159, so the first check lands at a random minute up to
                     // two weeks from now.
                     int nRandom = random.Next(20160);	// 20160 = 2 week worth of minutes.
-                    DateTime dtNow = DateTime.Now;
-                    dtNextActionDate = dtNow.AddMinutes(nRandom);
+                    dtNextActionDate = DateTime.Now.AddMinutes(nRandom);
                 }
                 else
                 {
@@ -559,8 +555,7 @@ namespace TSS
             }
             else if (m_dtNextActionDate > m_dtFirstServiceDate)
             {
-                DateTime dtNow = DateTime.Now;
-                dtNextActionDate = dtNow.AddMinutes(m_nBubbleInterval);
+                dtNextActionDate = DateTime.Now.AddMinutes(m_nBubbleInterval);
             }
             else
             {
@@ -676,7 +671,6 @@ namespace TSS
                 if (nRc != CMachInfo.ReturnCode.CMD_SUCCESS)
                 {
                     //Down load of update Xml failed. No need to retry. Display a message to user.
-                    string sApp = TSS.Properties.Resources.ApplicationTitle;
                     string sMsg;
                     if (nRc == CMachInfo.ReturnCode.CMD_INTERNAL_ERROR_SERVICE_NOT_RUNNING)
                     {
@@ -687,7 +681,7 @@ namespace TSS
                         sMsg = TSS.Properties.Resources.CheckForUpdatesError;
                     }
 
-                    MessageBox.Show(sMsg, sApp, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    MessageBox.Show(sMsg, TSS.Properties.Resources.ApplicationTitle, MessageBoxButtons.OK, MessageBoxIcon.Information);
                 }
 			}
 			else
@@ -1443,7 +1437,7 @@ namespace TSS
             }
 
             //Display the first plugin
-            SwitchPluginPage((Plugin)m_aPlugins.ToArray()[0], 0);
+            SwitchPluginPage((Plugin)m_aPlugins[0], 0);
         }
 
         private void StartPlugins()
@@ -1683,18 +1677,16 @@ namespace TSS
             uint nOwnerID = 0;
             if (m_TosNcCom.ProcessNotifyMessage(ref msg, out eResponse, out nOwnerID))
             {
+                // 0xFFFFFFFF selects no plugin, so the window is shown on its current page.
+                // Any other value picks the plugin with that DisplayOrder.
+                if (nOwnerID != 0xFFFFFFFF)
                 {
-                    // 0xFFFFFFFF selects no plugin, so the window is shown on its current page.
-                    // Any other value picks the plugin with that DisplayOrder.
-                    if (nOwnerID != 0xFFFFFFFF)
+                    foreach (Plugin plg in m_aPlugins)
                     {
-                        foreach (Plugin plg in m_aPlugins)
+                        if (plg.DisplayOrder == nOwnerID)
                         {
-                            if (plg.DisplayOrder == nOwnerID)
-                            {
-                                SwitchPluginPage(plg, 0);
-                                break;
-                            }
+                            SwitchPluginPage(plg, 0);
+                            break;
                         }
                     }
                 }
